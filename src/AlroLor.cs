@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using NORVERIO_NamingHook;
-using CICWebServiceClient;
 using Microsoft.Win32;
-using CICCommon;
 
 namespace AlroLor
 {
@@ -29,7 +26,7 @@ namespace AlroLor
             //1218 - After Update Link Data.
             g_UpdateLinkDataHook = new PWWrapper.GenericHookFunction(g_hooks.UpdateLinkDataPostHook);
             PWWrapper.aaApi_AddHook(1218, PWWrapper.HookTypes.AAPOSTHOOK, g_UpdateLinkDataHook);
-            BPSUtilities.WriteLog("AlroLors registered.");
+            ELLERAUtilities.WriteLog("AlroLors registered.");
             return 1;
         }
 
@@ -43,8 +40,8 @@ namespace AlroLor
                 }
                 catch (Exception e)
                 {
-                    BPSUtilities.WriteLog(e.Message);
-                    BPSUtilities.WriteLog(e.StackTrace);
+                    ELLERAUtilities.WriteLog(e.Message);
+                    ELLERAUtilities.WriteLog(e.StackTrace);
                 }
                 PWWrapper.aaApi_UpdateDocumentWindows();
             }
