@@ -10,6 +10,7 @@ namespace AlroLor
         public static HookCallback g_hooks = new HookCallback();
         public static PWWrapper.GenericHookFunction g_CreateDocumentHook = null;
         public static PWWrapper.GenericHookFunction g_UpdateLinkDataHook = null;
+        public static PWWrapper.GenericHookFunction g_CheckInDocumentHook = null;
 
         const int IDOK = 1;
         const int SETTING_ID_URL = -1527;
@@ -26,6 +27,12 @@ namespace AlroLor
             //1218 - After Update Link Data.
             g_UpdateLinkDataHook = new PWWrapper.GenericHookFunction(g_hooks.UpdateLinkDataPostHook);
             PWWrapper.aaApi_AddHook(1218, PWWrapper.HookTypes.AAPOSTHOOK, g_UpdateLinkDataHook);
+            //1202 - After Create Document.
+            g_CreateDocumentHook = new PWWrapper.GenericHookFunction(g_hooks.CreateDocumentPostHook);
+            PWWrapper.aaApi_AddHook(1202, PWWrapper.HookTypes.AAPOSTHOOK, g_CreateDocumentHook);
+            //1210 - After Check In Document.
+            g_CheckInDocumentHook = new PWWrapper.GenericHookFunction(g_hooks.CheckInDocumentPostHook);
+            PWWrapper.aaApi_AddHook(1210, PWWrapper.HookTypes.AAPOSTHOOK, g_CheckInDocumentHook);
             ELLERAUtilities.WriteLog("AlroLors registered.");
             return 1;
         }

@@ -110,7 +110,7 @@ namespace AlroLor
             try
             {
                 AaDocumentsParam1 param = (AaDocumentsParam1)System.Runtime.InteropServices.Marshal.PtrToStructure(ppDocsParam, typeof(AaDocumentsParam1));
-                IntPtr zpDocsArrayAdd = new IntPtr(ppDocsParam.ToInt32() + System.Runtime.InteropServices.Marshal.SizeOf(param));
+                IntPtr zpDocsArrayAdd = new IntPtr(ppDocsParam.ToInt64() + System.Runtime.InteropServices.Marshal.SizeOf(param));
                 IntPtr[] ppDocsArray = new IntPtr[param.iCount];
                 Marshal.Copy(zpDocsArrayAdd, ppDocsArray, 0, ppDocsArray.Length);
                 for (int idx = 0; idx < ppDocsArray.Length; idx++)
