@@ -43,18 +43,24 @@ typedef struct
     int iSize;
 } PAIRS;
 
-/* a rich project that has each of the property values */
-static BOOL HasProperties(sqlite3_stmt *project, void *pArgs)
+/* TRUE when, for each pair, the statement made from sSqlFormat (with sTable and the pair's name
+   in its %s) counts a row for ?1 = iFirstId, ?2 = iSecondId, ?3 = the value and ?4 = the name */
+static BOOL MatchesAll(PAIRS *pairs, const char *sSqlFormat, const char *sTable, int iFirstId, int iSecondId)
 {
-    PAIRS *pairs = pArgs;
     int i;
     for (i = 0; i < pairs->iSize; i++)
     {
-        sqlite3_stmt *stmt = pwstub_Prepare("select count(*) from dms_projprop where o_projectno = ?1 and o_propname = ?2 and o_propvalue = ?3");
+        char sSql[512];
+        char *sName = pwstub_Utf8(pairs->names[i]);
+        sqlite3_stmt *stmt;
         int iFound;
-        sqlite3_bind_int(stmt, 1, sqlite3_column_int(project, 0));
-        sqlite3_bind_text16(stmt, 2, pairs->names[i], -1, SQLITE_STATIC);
+        snprintf(sSql, sizeof(sSql), sSqlFormat, sTable, sName);
+        free(sName);
+        stmt = pwstub_Prepare(sSql);
+        sqlite3_bind_int(stmt, 1, iFirstId);
+        sqlite3_bind_int(stmt, 2, iSecondId);
         sqlite3_bind_text16(stmt, 3, pairs->values[i], -1, SQLITE_STATIC);
+        sqlite3_bind_text16(stmt, 4, pairs->names[i], -1, SQLITE_STATIC);
         iFound = stmt && sqlite3_step(stmt) == SQLITE_ROW && sqlite3_column_int(stmt, 0) > 0;
         sqlite3_finalize(stmt);
         if (!iFound)
@@ -63,29 +69,17 @@ static BOOL HasProperties(sqlite3_stmt *project, void *pArgs)
     return TRUE;
 }
 
+/* a rich project that has each of the property values */
+static BOOL HasProperties(sqlite3_stmt *project, void *pArgs)
+{
+    return MatchesAll(pArgs, "select count(*) from dms_projprop where o_projectno = ?1 and o_propname = ?4 and o_propvalue = ?3", "", sqlite3_column_int(project, 0), 0);
+}
+
 /* a document whose attribute record (in its folder's environment table, column 2) matches each pattern */
 static BOOL HasAttributes(sqlite3_stmt *document, void *pArgs)
 {
-    PAIRS *pairs = pArgs;
-    int i;
-    for (i = 0; i < pairs->iSize; i++)
-    {
-        char sSql[512];
-        char *sColumn = pwstub_Utf8(pairs->names[i]);
-        sqlite3_stmt *stmt;
-        int iFound;
-        snprintf(sSql, sizeof(sSql), "select count(*) from %s where o_projectno = ?1 and o_itemno = ?2 and %s like replace(replace(?3, '*', '%%'), '?', '_')", (const char *)sqlite3_column_text(document, 2), sColumn);
-        free(sColumn);
-        stmt = pwstub_Prepare(sSql);
-        sqlite3_bind_int(stmt, 1, sqlite3_column_int(document, 0));
-        sqlite3_bind_int(stmt, 2, sqlite3_column_int(document, 1));
-        sqlite3_bind_text16(stmt, 3, pairs->values[i], -1, SQLITE_STATIC);
-        iFound = stmt && sqlite3_step(stmt) == SQLITE_ROW && sqlite3_column_int(stmt, 0) > 0;
-        sqlite3_finalize(stmt);
-        if (!iFound)
-            return FALSE;
-    }
-    return TRUE;
+    return MatchesAll(pArgs, "select count(*) from %s where o_projectno = ?1 and o_itemno = ?2 and %s like replace(replace(?3, '*', '%%'), '?', '_')",
+        (const char *)sqlite3_column_text(document, 2), sqlite3_column_int(document, 0), sqlite3_column_int(document, 1));
 }
 
 /* the documents of folder ?1 (and its subfolders when ?2) matching the name ?3, file name ?4 and
