@@ -575,16 +575,17 @@ int pwstub_CreateDocument(int iProjectId, const char *sFileName, const char *sNa
     return param.lDocumentId;
 }
 
-/* Explorer's copy into another folder; returns the copy's document id, 0 when it fails */
+/* Explorer's copy into another folder; returns the copy's document id, 0 when it fails (no such document or target folder) */
 int pwstub_CopyDocument(int iProjectId, int iDocumentId, int iTargetProjectId)
 {
     AADOCMOVE_PARAM param = { 0, iProjectId, iDocumentId, iTargetProjectId, 0 };
-    sqlite3_stmt *source = pwstub_Prepare("select o_itemname, o_itemdesc, o_filename from dms_doc where o_projectno = ?1 and o_itemno = ?2");
+    sqlite3_stmt *source = pwstub_Prepare("select o_itemname, o_itemdesc, o_filename from dms_doc where o_projectno = ?1 and o_itemno = ?2 and ?3 in (select o_projectno from dms_proj)");
     sqlite3_stmt *stmt;
     int iNewDocumentId;
 
     sqlite3_bind_int(source, 1, iProjectId);
     sqlite3_bind_int(source, 2, iDocumentId);
+    sqlite3_bind_int(source, 3, iTargetProjectId);
     if (!source || sqlite3_step(source) != SQLITE_ROW)
     {
         sqlite3_finalize(source);
