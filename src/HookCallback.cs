@@ -124,7 +124,7 @@ namespace AlroLor
                 ELLERAUtilities.WriteLog(ex.Message);
                 ELLERAUtilities.WriteLog(ex.StackTrace);
             }
-            return (int)2;    
+            return 2;    
         }
 
         public int CreateDocumentPostHook(int hookId, int hookType,
@@ -133,7 +133,7 @@ namespace AlroLor
         {
             try
             {
-                if (hookType == 1)
+                if (hookType == (int)PWWrapper.HookTypes.AAPREHOOK)
                     ELLERAUtilities.WriteLog("Create Document Prehook");
                 else
                     ELLERAUtilities.WriteLog("Create Document Posthook");
@@ -172,7 +172,7 @@ namespace AlroLor
                 ELLERAUtilities.WriteLog(ex.StackTrace);
             }
 
-            return (int)2;    
+            return 2;    
         }
         
         public int UpdateLinkDataPostHook(int hookId, int hookType,
@@ -183,7 +183,7 @@ namespace AlroLor
             {
                 if (aParam2 == 1030)
                 {
-                    if (hookType == 1)
+                    if (hookType == (int)PWWrapper.HookTypes.AAPREHOOK)
                     ELLERAUtilities.WriteLog("Create Link Data Prehook");
                 else
                     ELLERAUtilities.WriteLog("Create Link Data Posthook");
@@ -273,7 +273,7 @@ namespace AlroLor
                 }
                 else if (aParam2 == 1031)
                 {
-                    if (hookType == 1)
+                    if (hookType == (int)PWWrapper.HookTypes.AAPREHOOK)
                     ELLERAUtilities.WriteLog("Update Link Data Prehook");
                 else
                     ELLERAUtilities.WriteLog("Update Link Data Posthook");
@@ -385,7 +385,7 @@ namespace AlroLor
                 ELLERAUtilities.WriteLog(ex.StackTrace);
             }
 
-            return (int)2;
+            return 2;
         }
         #endregion
 
