@@ -17,8 +17,7 @@ public class SavedSearches
         string sJustSearchName = Path.GetFileName(sSearchName);
         if (!string.IsNullOrEmpty(sFolderPath))
         {
-            int projectId = -1;
-            projectId = PWWrapper.aaApi_GetProjectIdByNamePath(sFolderPath);
+            int projectId = PWWrapper.aaApi_GetProjectIdByNamePath(sFolderPath);
             if (projectId > 0)
             {
                 if (bIsPersonal)
