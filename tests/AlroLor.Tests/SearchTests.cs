@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -43,6 +44,8 @@ namespace AlroLor.Tests
             Assert.Equal(new[] { @"2:1 Projects\Alpha", @"2:2 Projects\Alpha", @"2:3 Projects\Alpha" }, Documents(SearchDocuments(false, string.Empty, string.Empty, false, 0, slNone)));
             Assert.Equal(new[] { @"3:4 Projects\Alpha\Drawings", @"3:5 Projects\Alpha\Drawings" }, Documents(SearchDocuments(true, string.Empty, "*.dwg", false, 0, slNone)));
             Assert.Empty(Documents(SearchDocuments(true, "Nothing*", string.Empty, false, 0, slNone)));
+            // the stand-in's wrapper lacks this entry point: the failure reaches the caller, not an empty table
+            Assert.Throws<EntryPointNotFoundException>(() => PWSearch.SearchForDocumentsWithStatesAndDates(2, false, string.Empty, false, false, false, string.Empty, string.Empty, string.Empty, false, 0, slNone, new List<int>(), string.Empty, string.Empty, true));
         }
 
         [Fact]

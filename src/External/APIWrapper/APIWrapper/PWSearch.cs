@@ -162,6 +162,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         return slProjects;
@@ -735,6 +736,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -859,6 +861,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1008,6 +1011,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1147,6 +1151,7 @@ public class PWSearch
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
             if (ex.InnerException != null)
                 ELLERAUtilities.WriteLog("Inner exception: {0}", ex.InnerException);
+            throw;
         }
 
         ELLERAUtilities.WriteLog("Returned {0} matches", iCountP);
@@ -1260,6 +1265,7 @@ public class PWSearch
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
             if (ex.InnerException != null)
                 ELLERAUtilities.WriteLog("Inner exception: {0}", ex.InnerException);
+            throw;
         }
 
         DataTable dtDocuments = new DataTable("Documents");
@@ -1373,6 +1379,7 @@ public class PWSearch
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
             if (ex.InnerException != null)
                 ELLERAUtilities.WriteLog("Inner exception: {0}", ex.InnerException);
+            throw;
         }
 
         DataTable dtDocuments = new DataTable("Documents");
@@ -1477,6 +1484,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1581,6 +1589,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1702,6 +1711,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1827,6 +1837,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
@@ -1964,6 +1975,7 @@ public class PWSearch
         catch (Exception ex)
         {
             ELLERAUtilities.WriteLog("Error: {0}\n{1}", ex.Message, ex.StackTrace);
+            throw;
         }
 
         Debug.WriteLine(String.Format("Returned {0} matches", iCountP));
